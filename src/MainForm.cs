@@ -355,12 +355,12 @@ namespace SolventRecycler
                             // run time ends.
                             mp401.dOutStates[1] = 0;
                             MP401.MP401_DO(mp401.hDevice, mp401.GetDoutState_Port(mp401.dOutStates));                                                        
-                            button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + (wasteTimeForEachRun - Math.Round(timeSpan.TotalMinutes, 2)).ToString() + " : " + wasteTimeForEachRun.ToString() + " )";                    
+                            button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + (wasteTimeForEachRun - Math.Round((DateTime.Now - dtBaseline).TotalMinutes, 2)).ToString() + " : " + wasteTimeForEachRun.ToString() + " )";                    
                             button_ValveState.Text = "Valve State = Solvent Wasted"; button_ValveState.BackColor = Color.LightPink;
                             //---------------------
                             Thread.Sleep(500);
                             // Beep takes a frequency in Hz and a duration in ms. A high tone marks
-                            // the switch to waste, and a low tone at 343 marks the return.
+                            // the switch to waste, and a low tone at 200 marks the return.
                             Beep(2000, 350);
                             //--------------------
                         }

@@ -15,11 +15,7 @@ namespace DevExpress.XtraEditors.Controls
 
     public class EditorButton
     {
-        public ButtonPredefines Kind;
-
-        public EditorButton(ButtonPredefines kind) {
-            Kind = kind;
-        }
+        public EditorButton(ButtonPredefines kind) { }
     }
 }
 

@@ -43,7 +43,7 @@ namespace DevExpress.XtraEditors
 
     public class ComboBoxEdit : ComboBox
     {
-        readonly ToolTip toolTip = new ToolTip();
+        readonly ToolTip toolTip = new ToolTip { ShowAlways = true };
 
         public ComboBoxEdit() {
             Properties = new RepositoryItemComboBox(this);

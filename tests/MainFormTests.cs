@@ -28,10 +28,9 @@ public class MainFormTests : IDisposable
         form.Dispose();
     }
 
-    MainForm ShowForm() {
+    void ShowForm() {
         form = new MainForm();
         form.Show();
-        return form;
     }
 
     Control Find(string name) {

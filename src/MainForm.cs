@@ -257,16 +257,14 @@ namespace SolventRecycler
         }
 
         /// <summary>
-        /// Only a running batch mode asks for confirmation. Otherwise the form closes without this
-        /// output reset or unload.
+        /// Only a running batch mode asks for confirmation. The outputs are reset and the cards
+        /// unloaded either way.
         /// </summary>
         private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             //------------------------------------------------
-            if (startToRun_DI == null) return;
-            //------------------------------------------------
             if (deviceList.Count == 0) return;
             //------------------------------------------------
-            if (MessageBox.Show("To Stop Program ?", "Please Confirm to stop", MessageBoxButtons.YesNo) != DialogResult.Yes) {
+            if (startToRun_DI != null && MessageBox.Show("To Stop Program ?", "Please Confirm to stop", MessageBoxButtons.YesNo) != DialogResult.Yes) {
                 e.Cancel = true;
                 return;
             }
@@ -355,8 +353,10 @@ namespace SolventRecycler
                             // run time ends.
                             mp401.dOutStates[1] = 0;
                             MP401.MP401_DO(mp401.hDevice, mp401.GetDoutState_Port(mp401.dOutStates));                                                        
-                            button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + (wasteTimeForEachRun - Math.Round((DateTime.Now - dtBaseline).TotalMinutes, 2)).ToString() + " : " + wasteTimeForEachRun.ToString() + " )";                    
-                            button_ValveState.Text = "Valve State = Solvent Wasted"; button_ValveState.BackColor = Color.LightPink;
+                            BeginInvoke((MethodInvoker)delegate {
+                                button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + (wasteTimeForEachRun - Math.Round((DateTime.Now - dtBaseline).TotalMinutes, 2)).ToString() + " : " + wasteTimeForEachRun.ToString() + " )";                    
+                                button_ValveState.Text = "Valve State = Solvent Wasted"; button_ValveState.BackColor = Color.LightPink;
+                            });
                             //---------------------
                             Thread.Sleep(500);
                             // Beep takes a frequency in Hz and a duration in ms. A high tone marks
@@ -372,8 +372,10 @@ namespace SolventRecycler
                             mp401.dOutStates[0] = 0;
                             MP401.MP401_DO(mp401.hDevice, mp401.GetDoutState_Port(mp401.dOutStates));
                             //--------------------                            
-                            button_StatusToAction.Text = "Waiting Start Signal to Waste Solvent"; 
-                            button_ValveState.Text = "Valve State = Solvent Recycled"; button_ValveState.BackColor = Color.LightGreen;
+                            BeginInvoke((MethodInvoker)delegate {
+                                button_StatusToAction.Text = "Waiting Start Signal to Waste Solvent"; 
+                                button_ValveState.Text = "Valve State = Solvent Recycled"; button_ValveState.BackColor = Color.LightGreen;
+                            });
                             WastingSolvent = false;                            
                             Thread.Sleep(500);
                             Beep(200, 350);
@@ -386,7 +388,9 @@ namespace SolventRecycler
                             // example, 60 - 12.34 can print as 47.660000000000004 instead of
                             // 47.66.
                             iDisplay = Math.Round(iDisplay, 2);
-                            button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + iDisplay + " : " + wasteTimeForEachRun.ToString() + " )";                    
+                            BeginInvoke((MethodInvoker)delegate {
+                                button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + iDisplay + " : " + wasteTimeForEachRun.ToString() + " )";                    
+                            });
                             //--------------------
                         }
 
@@ -416,7 +420,8 @@ namespace SolventRecycler
                 while (startToRun_DI != null) Thread.Sleep(200);
                 if (deviceList[0].deviceType == Device.enum_DeviceType.MP401) {
                     //-------------                                              
-                    button_StatusToAction.Text = "Start Batch Wait Mode to Waste Solvent withinin RunTime(s)";     
+                    // Posted behind the worker's last posted changes, so none of them overwrites it.
+                    BeginInvoke((MethodInvoker)delegate { button_StatusToAction.Text = "Start Batch Wait Mode to Waste Solvent withinin RunTime(s)"; });
                 }
             }
         }

@@ -41,11 +41,13 @@ public class MainFormTests : IDisposable
         return File.ReadAllText("mp401-0.do").Trim();
     }
 
+    // Pumps the test thread's messages, as the program's message loop does for the worker's posts.
     static void WaitFor(Func<bool> condition) {
         DateTime end = DateTime.Now.AddSeconds(5);
         while (!condition()) {
             Assert.True(DateTime.Now < end, "timed out");
             Thread.Sleep(10);
+            Application.DoEvents();
         }
     }
 
@@ -111,6 +113,10 @@ public class MainFormTests : IDisposable
     public void BatchMode_WastesOnTheStartSignalAndRecyclesAfterTheRunTime() {
         ShowForm();
         Control status = Find("button_StatusToAction"), valve = Find("button_ValveState");
+        bool changedOffTheUIThread = false;
+        Thread uiThread = Thread.CurrentThread;
+        status.TextChanged += delegate { changedOffTheUIThread |= Thread.CurrentThread != uiThread; };
+        valve.TextChanged += delegate { changedOffTheUIThread |= Thread.CurrentThread != uiThread; };
         ((Button)status).PerformClick();
         Assert.Equal("Waiting Start Signal to Waste Solvent", status.Text);
         Thread.Sleep(2000);
@@ -127,6 +133,7 @@ public class MainFormTests : IDisposable
         WaitFor(() => Port() == "0");
         WaitFor(() => status.Text == "Waiting Start Signal to Waste Solvent");
         Assert.Equal("Valve State = Solvent Recycled", valve.Text);
+        Assert.False(changedOffTheUIThread);
     }
 
     [Fact]

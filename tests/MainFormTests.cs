@@ -115,8 +115,9 @@ public class MainFormTests : IDisposable
         Control status = Find("button_StatusToAction"), valve = Find("button_ValveState");
         bool changedOffTheUIThread = false;
         Thread uiThread = Thread.CurrentThread;
-        status.TextChanged += delegate { changedOffTheUIThread |= Thread.CurrentThread != uiThread; };
-        valve.TextChanged += delegate { changedOffTheUIThread |= Thread.CurrentThread != uiThread; };
+        EventHandler checkThread = delegate { changedOffTheUIThread |= Thread.CurrentThread != uiThread; };
+        status.TextChanged += checkThread;
+        valve.TextChanged += checkThread;
         ((Button)status).PerformClick();
         Assert.Equal("Waiting Start Signal to Waste Solvent", status.Text);
         Thread.Sleep(2000);

@@ -194,8 +194,7 @@ namespace SolventRecycler
             }
             //--------------------------------------
             for (int i = 0; i < used_DeviceList.Count; i += 1) {
-                Device.enum_DeviceType enum_DeviceType = used_DeviceList[i].expectedDeviceType; 
-                if (enum_DeviceType == Device.enum_DeviceType.MP401) {
+                if (used_DeviceList[i].expectedDeviceType == Device.enum_DeviceType.MP401) {
                     MP401 mp401 = new MP401(deviceList, used_DeviceList[i]); mp401.Name = "MP401_0"; deviceList.Add(mp401);
                 }
             }
@@ -334,7 +333,7 @@ namespace SolventRecycler
                     //--------------
                     if (DI_State == 0) {
                         //--------------------
-                        if (!WastingSolvent || !(timeSpan.TotalMinutes <= 0.2f))
+                        if (!WastingSolvent || timeSpan.TotalMinutes > 0.2f)
                         {
                             // A low input starts a waste period. While already wasting, a low
                             // input is ignored for the first 0.2 minutes (12 s) after the last
@@ -437,7 +436,7 @@ namespace SolventRecycler
             if (deviceList[0].deviceType == Device.enum_DeviceType.MP401) {
                 MP401 mp401 = (MP401)deviceList[0];
                 // Only output 0 is toggled, and the other entries are sent unchanged.
-                if ((int)mp401.dOutStates[0] == 0) {
+                if (mp401.dOutStates[0] == 0) {
                     mp401.dOutStates[0] = 1;
                     button_ValveState.Text = "Valve State = Solvent Wasted"; button_ValveState.BackColor = Color.LightPink;
                 }

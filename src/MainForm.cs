@@ -382,13 +382,13 @@ namespace SolventRecycler
                         }
                         else {
                             //--------------------
-                            double iDisplay = wasteTimeForEachRun - Math.Round(timeSpan.TotalMinutes, 2);
+                            double minutesLeft = wasteTimeForEachRun - Math.Round(timeSpan.TotalMinutes, 2);
                             // Rounded again because the subtraction can leave binary digits. For
                             // example, 60 - 12.34 can print as 47.660000000000004 instead of
                             // 47.66.
-                            iDisplay = Math.Round(iDisplay, 2);
+                            minutesLeft = Math.Round(minutesLeft, 2);
                             BeginInvoke((MethodInvoker)delegate {
-                                button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + iDisplay + " : " + wasteTimeForEachRun.ToString() + " )";                    
+                                button_StatusToAction.Text = "Solvent Wasted untill RunTime reached ( " + minutesLeft + " : " + wasteTimeForEachRun.ToString() + " )";                    
                             });
                             //--------------------
                         }
